@@ -367,7 +367,7 @@ namespace ULTRAKILLPlus
         /// Removes only the patches made under this plugin's Harmony id. activePlugin is cleared
         /// only if it still points here, so a newer instance stays registered.
         /// </summary>
-        void OnDestroy(){if(weaponHarmony!=null)weaponHarmony.UnpatchSelf();if(activePlugin==this)activePlugin=null;if(darkTexture!=null)UnityEngine.Object.Destroy(darkTexture);if(cardTexture!=null)UnityEngine.Object.Destroy(cardTexture);if(redTexture!=null)UnityEngine.Object.Destroy(redTexture);}
+        void OnDestroy(){if(weaponHarmony!=null)weaponHarmony.UnpatchAll(weaponHarmony.Id);if(activePlugin==this)activePlugin=null;if(darkTexture!=null)UnityEngine.Object.Destroy(darkTexture);if(cardTexture!=null)UnityEngine.Object.Destroy(cardTexture);if(redTexture!=null)UnityEngine.Object.Destroy(redTexture);}
 
         void OnGUI()
         {
