@@ -165,6 +165,7 @@ namespace ULTRAKILLPlus
             duration = Config.Bind<int>("Timers","SubscriptionSeconds",600,"Active gameplay seconds");
             adSeconds = Config.Bind<int>("Timers","AdSeconds",5,"Fake advertisement seconds");
             swapWindow = Config.Bind<int>("Timers","SwapWindowSeconds",30,"Swap grace period after advertisement");
+            LockCorporateSettings();
             progressType = FindType("GameProgressSaver");
             gunType = FindType("GunControl");
             // Set before the patches are installed, because the static prefixes reach the plugin's
