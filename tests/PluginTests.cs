@@ -146,7 +146,7 @@ public class PluginTests
         s.Enter();
         s.Buy("SHOTGUN+");
         s.Buy("DELUXE+");
-        s.Enemy("Boss_Gabriel");
+        s.Enemy("Arena_Boss");
         Assert.Equal(new[] { "EXPIRED", "EXPIRED" }, new[] { s.Status("SHOTGUN+"), s.Status("DELUXE+") });
         Assert.Contains("BOSS SURCHARGE! ALL SUBSCRIPTIONS EXPIRED.", s.Log);
     }
