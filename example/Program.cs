@@ -8,10 +8,7 @@ using Object = UnityEngine.Object;
 
 const float Frame = 0.1f;
 var player = new GameObject("Player");
-var gun = player.AddComponent<GunControl>();
-gun.slot1.Add(new GameObject("Revolver"));
-gun.currentSlotIndex = 1;
-gun.currentWeapon = gun.slot1[0];
+var gun = Arm(player);
 var loader = new GameObject("BepInEx_Manager");
 loader.AddComponent<Plugin>();
 
@@ -34,8 +31,9 @@ while ((line = Console.ReadLine()) != null)
         case "resume": Time.timeScale = 1f; break;
         case "money": GameProgressSaver.AddMoney(int.Parse(arg)); break;
         case "boss": new GameObject("Boss").AddComponent<EnemyIdentifier>(); break;
+        case "level": Object.Destroy(player); player = new GameObject("Player"); gun = Arm(player); break;
         case "clear": foreach (var enemy in Object.FindObjectsOfType(typeof(EnemyIdentifier))) Object.Destroy(((Component)enemy).gameObject); break;
-        default: Console.WriteLine("commands: enter, click N, screen, slot N, force NAME, wait S, pause, resume, money N, boss, clear"); continue;
+        default: Console.WriteLine("commands: enter, click N, screen, slot N, force NAME, wait S, pause, resume, money N, boss, clear, level"); continue;
     }
     for (float passed = 0f; passed < seconds - 0.001f; passed += Frame) EngineHost.RunFrame(Frame);
     if (words[0] == "screen") foreach (string drawn in EngineHost.LastScreen) Console.WriteLine(drawn);
@@ -45,3 +43,13 @@ while ((line = Console.ReadLine()) != null)
 }
 Object.Destroy(loader);
 Console.WriteLine("plug-in unloaded");
+
+// The level's player: its gun holds the revolver in slot 1. A new level destroys it and makes another.
+static GunControl Arm(GameObject player)
+{
+    var gun = player.AddComponent<GunControl>();
+    gun.slot1.Add(new GameObject("Revolver"));
+    gun.currentSlotIndex = 1;
+    gun.currentWeapon = gun.slot1[0];
+    return gun;
+}

@@ -17,7 +17,7 @@ namespace ULTRAKILLPlus
         private bool menu, adShowing, damagePrompt, damageUsed, wasBoss;
         private float shotgunLeft, premiumLeft, deluxeLeft, adLeft, swapLeft, noticeLeft, lastBossCheck;
         private Type progressType, gunType;
-        private object gun;
+        private UnityEngine.Object gun;
         private string notice = "Welcome to ULTRAKILL+. All charges are imaginary dollars paid in real game P.";
         private Rect window = new Rect(35f, 35f, 490f, 565f);
         private static Plugin activePlugin;
@@ -31,9 +31,9 @@ namespace ULTRAKILLPlus
             // With the plugin disabled, or before Awake has bound the config, every tier counts as
             // owned, so nothing is locked.
             if (enabled == null || !enabled.Value) return 3;
-            // The highest active plan wins. Tiers are checked top-down because buying a lower plan
-            // never changes a higher plan's timer.
-            if (deluxeLeft > 0) return 3;
+            // The highest active plan wins, and the swap window after an ad opens every tier. Tiers
+            // are checked top-down because buying a lower plan never changes a higher plan's timer.
+            if (deluxeLeft > 0 || swapLeft > 0) return 3;
             if (premiumLeft > 0) return 2;
             if (shotgunLeft > 0) return 1;
             return 0;
@@ -256,7 +256,7 @@ namespace ULTRAKILLPlus
             if(Input.GetKeyDown(KeyCode.Return))menu=!menu;
             if(!enabled.Value){ previousAccess=-1; return; }
             if(gunType==null)gunType=FindType("GunControl");
-            if(gun==null&&gunType!=null){try{gun=UnityEngine.Object.FindObjectOfType(gunType);}catch{}}
+            if(gun==null&&gunType!=null){try{gun=UnityEngine.Object.FindObjectOfType(gunType);damageUsed=false;previousAccess=-1;}catch{}}
             // Notices and ads use unscaled time, so they still count down while the game is
             // paused. Subscriptions use scaled deltaTime below.
             float raw=Time.unscaledDeltaTime; if(noticeLeft>0)noticeLeft-=raw;
@@ -294,8 +294,8 @@ namespace ULTRAKILLPlus
             if(boss&&!wasBoss)
             {
                 if(bossChaos.Value){shotgunLeft=0;premiumLeft=0;deluxeLeft=0;Notify("BOSS SURCHARGE! ALL SUBSCRIPTIONS EXPIRED.");}
-                // Fires at most once: nothing shown here ever clears damageUsed. It opens the menu
-                // so the prompt is visible.
+                // Fires once a level: damageUsed is cleared when a level's GunControl is found. It
+                // opens the menu so the prompt is visible.
                 if(damageLimit.Value&&!damageUsed){damagePrompt=true;damageUsed=true;menu=true;}
             }
             wasBoss=boss;

@@ -126,6 +126,21 @@ public class PluginTests
     }
 
     [Fact]
+    public void PlanTime_StopsBetweenLevels_AndTheNextLevelsGunIsChecked()
+    {
+        using var s = new Session(5000);
+        s.Enter();
+        s.Buy("SHOTGUN+");
+        s.EndLevel();
+        s.Wait(700f);
+        Assert.Equal("ACTIVE 09:59", s.Status("SHOTGUN+"));
+        s.Spawn();
+        s.Slot(2);
+        s.Wait(600f);
+        Assert.Equal(1, s.Gun.currentSlotIndex);
+    }
+
+    [Fact]
     public void Ad_CountsDownInUnscaledTime_ThenOpensTheSwapWindow()
     {
         using var s = new Session();

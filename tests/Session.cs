@@ -15,8 +15,9 @@ using Object = UnityEngine.Object;
 sealed class Session : IDisposable
 {
     const string ConfigPath = "BepInEx/config/parody.ultrakill.plus.cfg";
-    public readonly GunControl Gun;
-    readonly GameObject player, loader;
+    public GunControl Gun { get; private set; }
+    GameObject player;
+    readonly GameObject loader;
     readonly StringWriter log = new StringWriter();
     readonly TextWriter console = Console.Out;
 
@@ -26,11 +27,7 @@ sealed class Session : IDisposable
         Time.timeScale = 1f;
         if (config != null) { Directory.CreateDirectory(Path.GetDirectoryName(ConfigPath)); File.WriteAllText(ConfigPath, config); }
         Console.SetOut(log);
-        player = new GameObject("Player");
-        Gun = player.AddComponent<GunControl>();
-        Gun.slot1.Add(new GameObject("Revolver"));
-        Gun.currentSlotIndex = 1;
-        Gun.currentWeapon = Gun.slot1[0];
+        Spawn();
         loader = new GameObject("Loader");
         loader.AddComponent<Plugin>();
         Wait(0.1f);
@@ -62,6 +59,17 @@ sealed class Session : IDisposable
         enemy.AddComponent<EnemyIdentifier>();
         Wait(2.5f);
         return enemy;
+    }
+    /// <summary>The level ends: the player and its gun are destroyed.</summary>
+    public void EndLevel() => Object.Destroy(player);
+    /// <summary>A level starts: a new player holding the revolver in slot 1.</summary>
+    public void Spawn()
+    {
+        player = new GameObject("Player");
+        Gun = player.AddComponent<GunControl>();
+        Gun.slot1.Add(new GameObject("Revolver"));
+        Gun.currentSlotIndex = 1;
+        Gun.currentWeapon = Gun.slot1[0];
     }
     public void Unload() => Object.Destroy(loader);
 

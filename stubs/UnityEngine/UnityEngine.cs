@@ -14,6 +14,11 @@ namespace UnityEngine
         internal static readonly List<Object> Live = new List<Object>();
         public string name { get; set; }
         public Object() { Live.Add(this); }
+        /// <summary>Like the engine's, a destroyed object compares equal to null.</summary>
+        public static bool operator ==(Object a, Object b) => a is null || b is null ? !Live.Contains(a ?? b) : ReferenceEquals(a, b);
+        public static bool operator !=(Object a, Object b) => !(a == b);
+        public override bool Equals(object other) => base.Equals(other);
+        public override int GetHashCode() => base.GetHashCode();
         public static Object FindObjectOfType(Type type) => Live.FirstOrDefault(type.IsInstanceOfType);
         public static Object[] FindObjectsOfType(Type type) => Live.Where(type.IsInstanceOfType).ToArray();
         /// <summary>Destroys at once: a GameObject takes its components with it, and each
